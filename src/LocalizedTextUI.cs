@@ -1,0 +1,40 @@
+using BelriniaEA;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// UI Text label that registers with Localization and refreshes its text whenever it is enabled.
+/// </summary>
+public class LocalizedTextUI : LocalizedBase
+{
+    Text text;
+
+    // Use this for initialization
+    void Awake()
+    {
+        text = GetComponent<Text>();
+        Localization.Instance.Register(languageId, this);
+    }
+
+    // Use this for initialization
+    void Start()
+    {
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+    }
+
+    //实例化出来之后被调用
+    void OnEnable()
+    {
+        // Re-reads on every enable, so a language changed while inactive is picked up.
+        text.text = BelriniaEA.Localization.Instance.GetText(languageId);
+    }
+
+    public override void SetText(string str)
+    {
+        text.text = str;
+    }
+}

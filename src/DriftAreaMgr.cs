@@ -101,7 +101,7 @@ public class DriftAreaMgr : MonoBehaviour
 
 		var islast = showCount == pathEffectArea.cfgs.Count - 1;
         var effect = pathEffectArea.cfgs[showCount];
-		if (effect.type == PathEffectRegion.RegionType.normal)
+		if (effect.type == PathEffectRegion.RegionType.area)
 		{
 			ShowArea(effect.From, effect.To, false, islast);
 			curvyGenerator.Refresh(false);

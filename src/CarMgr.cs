@@ -248,9 +248,8 @@ public class CarMgr : SplineController
         if (rotateView)
         {
             camerRotate.enabled = false;
-            // Only the x component of the stored quaternion is passed as an Euler angle here. This
-            // is the same pattern the turn methods use.
-            camerRotate.transform.DOLocalRotate(new Vector3(nomarlRotate.x, 0f, 0f), 0.5f).SetEase(Ease.OutQuad);   
+            // Back to the camera's normal pitch with no yaw.
+            camerRotate.transform.DOLocalRotate(new Vector3(nomarlRotate.eulerAngles.x, 0f, 0f), 0.5f).SetEase(Ease.OutQuad);   
         }
         
         carData.body.transform.DOLocalRotate(Vector3.zero, 0.2f);
@@ -272,7 +271,7 @@ public class CarMgr : SplineController
         if (rotateView)
         {
             camerRotate.enabled = false;
-            camerRotate.transform.DOLocalRotate(new Vector3(nomarlRotate.x, trun_val / 4f, 0f), 0.3f).SetEase(Ease.OutQuad);   
+            camerRotate.transform.DOLocalRotate(new Vector3(nomarlRotate.eulerAngles.x, trun_val / 4f, 0f), 0.3f).SetEase(Ease.OutQuad);   
         }
 
         carData.body.transform.DOLocalRotate(new Vector3(0f, trun_val, 0f), 0.2f);
@@ -292,7 +291,7 @@ public class CarMgr : SplineController
         if (rotateView)
         {
             camerRotate.enabled = false;
-            camerRotate.transform.DOLocalRotate(new Vector3(nomarlRotate.x, -trun_val / 4f, 0f), 0.3f).SetEase(Ease.OutQuad);   
+            camerRotate.transform.DOLocalRotate(new Vector3(nomarlRotate.eulerAngles.x, -trun_val / 4f, 0f), 0.3f).SetEase(Ease.OutQuad);   
         }
 
         carData.body.transform.DOLocalRotate(new Vector3(0f, -trun_val, 0f), 0.2f);
@@ -645,19 +644,20 @@ public class CarMgr : SplineController
         ResetTurn(0, true);
         
         run = false;
+        stoping = true;
+        stopTime = StopTimeMax;
     }
 
     private void LateUpdate()
     {
-        // The stop ramp takes priority over normal play. The lerp runs from initSpeed when
-        // stopTime is full down to 0, so over StopTimeMax (1 s) the speed starts low and rises to
-        // initSpeed, and then the car stops.
+        // The stop ramp takes priority over normal play. Over StopTimeMax (1 s) the speed falls
+        // from initSpeed to 0, and then the car stops.
         if (stoping)
         {
             stopTime -= Time.deltaTime;
             if (stopTime >= 0)
             {
-                Speed = Mathf.Lerp(initSpeed, 0, stopTime/StopTimeMax);
+                Speed = Mathf.Lerp(0, initSpeed, stopTime/StopTimeMax);
             }
             else
             {

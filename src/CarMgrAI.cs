@@ -331,6 +331,8 @@ public class CarMgrAI : SplineController
         ResetTurn();
         run = false;
         OnDriftEnd();
+        stoping = true;
+        stopTime = StopTimeMax;
     }
 
     private bool stoping = false;
@@ -346,7 +348,7 @@ public class CarMgrAI : SplineController
             // exactly 0 finishes the stop.
             if (stopTime > 0)
             {
-                Speed = Mathf.Lerp(initSpeed, 0, stopTime/StopTimeMax);
+                Speed = Mathf.Lerp(0, initSpeed, stopTime/StopTimeMax);
             }
             else
             {

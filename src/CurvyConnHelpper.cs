@@ -8,7 +8,7 @@ public class CurvyConnHelpper : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        
+        Connect();
 	}
 
     /// <summary>

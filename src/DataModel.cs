@@ -268,8 +268,8 @@ public class DataModel {
         doc.LoadXml(configText.text);
         XmlNode root = doc.SelectSingleNode("root");
         XmlNodeList nodelist = root.ChildNodes;
-        // After this, valid video ids are 0 to car count minus 1, all starting at zero.
-        _watch_video_count = new int[nodelist.Count];
+        // After this, valid video ids are 0 to car count minus 1, keeping the counts read at start.
+        Array.Resize(ref _watch_video_count, nodelist.Count);
         // Every child of root must be an element with integer id, life, coin and ads and a float
         // speed; a repeated id throws on Add.
         foreach (XmlElement node in nodelist)

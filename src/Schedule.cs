@@ -18,9 +18,8 @@ public class Schedule : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Register or UnRegister called while this loop runs would modify the list during
-        // iteration and throw.
-        foreach (var item in list)
+        // Iterates a copy, so an item may Register or UnRegister during its Update.
+        foreach (var item in list.ToArray())
         {
             item.Update(Time.deltaTime);
         }

@@ -606,6 +606,7 @@ public class CarMgr : SplineController
         }
         if (effectAreaCurIn == null)
         {
+            isTouchDown = false;
             return;
         }
         

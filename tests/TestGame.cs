@@ -49,6 +49,46 @@ public static class TestGame
         UnityEngine.Random.InitState(seed);
     }
 
+    /// <summary>Runs frames until the player's car has passed the distance.</summary>
+    public static void DriveTo(Scene s, float distance)
+    {
+        for (int i = 0; i < 10000 && s.carMgr.AbsolutePosition < distance; i++)
+        {
+            Engine.Step(Scene.STEP);
+        }
+    }
+
+    /// <summary>
+    /// Plays as a good player until the car passes the distance: holds through every revealed
+    /// area from its start to its end and taps every line.
+    /// </summary>
+    public static void PlayClean(Scene s, float until)
+    {
+        for (int i = 0; i < 10000 && s.carMgr.AbsolutePosition < until; i++)
+        {
+            var pos = s.carMgr.AbsolutePosition;
+            var next = s.driftAreaMgr.show.Find(a => !a.isStop && a.from + 0.5f > pos);
+            if (next == null || next.from > until)
+            {
+                Engine.Step(Scene.STEP);
+                continue;
+            }
+            if (next.isLine)
+            {
+                DriveTo(s, (next.from + next.to) * 0.5f);
+                s.Down();
+                s.Up();
+            }
+            else
+            {
+                DriveTo(s, next.from + 0.5f);
+                s.Down();
+                DriveTo(s, next.to - 0.5f);
+                s.Up();
+            }
+        }
+    }
+
     public static void SetStatic(Type type, string field, object value)
     {
         type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);

@@ -116,7 +116,7 @@ public class SceneRuleTests
     }
 
     [Fact]
-    public void PvpStopLineSlowsThePlayerToAStopAndEndsTheRaceOnce()
+    public void PvpStopLineSlowsBothCarsToAStopAndEndsTheRaceOnce()
     {
         var scene = TestGame.Start(1);
         var data = DataModel.Instance;
@@ -137,12 +137,14 @@ public class SceneRuleTests
         float stopAt = scene.carMgr.AbsolutePosition;
 
         float last = initial;
+        float lastAI = initial;
         for (int i = 0; i < 50; i++)
         {
             Engine.Step(Scene.STEP);
             float speed = scene.carMgr.Speed;
-            Assert.True(speed <= last, "the speed rose to " + speed);
+            Assert.True(speed <= last && scene.carMgrAI.Speed <= lastAI, "a speed rose");
             last = speed;
+            lastAI = scene.carMgrAI.Speed;
             if (i == 0)
             {
                 Assert.InRange(speed, initial * 0.9f, initial);
@@ -152,7 +154,7 @@ public class SceneRuleTests
                 Assert.InRange(speed, initial * 0.4f, initial * 0.6f);
             }
         }
-        Assert.True(last < initial * 0.05f);
+        Assert.True(last < initial * 0.05f && lastAI < initial * 0.05f);
         scene.Wait(0.2f);
         Assert.False(scene.carMgr.IsPlaying);
         Assert.InRange(scene.carMgr.AbsolutePosition, stopAt, stopAt + initial * 0.75f);

@@ -7,46 +7,6 @@ using Xunit;
 /// </summary>
 public class SceneRuleTests
 {
-    /// <summary>Steps frames until the player's car has reached distance.</summary>
-    static void DriveTo(Scene scene, float distance)
-    {
-        for (int i = 0; i < 6000 && scene.carMgr.AbsolutePosition < distance; i++)
-        {
-            Engine.Step(Scene.STEP);
-        }
-        Assert.True(scene.carMgr.AbsolutePosition >= distance, "the car stopped before " + distance);
-    }
-
-    static float From(Scene scene, int i)
-    {
-        return scene.pathEffectArea.cfgs[i].From * scene.track.Length;
-    }
-
-    static float To(Scene scene, int i)
-    {
-        return scene.pathEffectArea.cfgs[i].To * scene.track.Length;
-    }
-
-    static float At(Scene scene, int i)
-    {
-        return scene.pathEffectArea.cfgs[i].At * scene.track.Length;
-    }
-
-    /// <summary>Presses just inside region i and, for an area, releases just before its end.</summary>
-    static void DriftClean(Scene scene, int i)
-    {
-        if (scene.pathEffectArea.cfgs[i].type == PathEffectRegion.RegionType.line)
-        {
-            DriveTo(scene, At(scene, i));
-            Assert.True(scene.Down());
-            return;
-        }
-        DriveTo(scene, From(scene, i) + 0.5f);
-        Assert.True(scene.Down());
-        DriveTo(scene, To(scene, i) - 0.5f);
-        scene.Up();
-    }
-
     [Fact]
     public void EarlyReleaseEndsTheDriftWhileLateReleaseAndMissCostALifeAndALineTapClearsTheLine()
     {
@@ -55,21 +15,21 @@ public class SceneRuleTests
         scene.Click("btn_play");
         scene.Wait(4f);
 
-        DriveTo(scene, From(scene, 0) + 1f);
+        TestGame.DriveTo(scene, TestGame.From(scene, 0) + 1f);
         Assert.True(scene.Down());
-        DriveTo(scene, From(scene, 0) + 10f);
+        TestGame.DriveTo(scene, TestGame.From(scene, 0) + 10f);
         scene.Up();
         Assert.False(p.driftscore.gameObject.activeSelf);
         Assert.False(scene.carMgr.driftAudio.activeSelf);
         Assert.False(p.txt_perfect.activeSelf || p.txt_combo.activeSelf || p.num_combo.gameObject.activeSelf);
         Assert.NotEqual("0", p.totalscore.text);
-        DriveTo(scene, To(scene, 0) + 3f);
+        TestGame.DriveTo(scene, TestGame.To(scene, 0) + 3f);
         Assert.Equal("3", p.num_life.text);
         Assert.False(p.txt_toolate.activeSelf || p.txt_miss.activeSelf);
 
-        DriveTo(scene, From(scene, 1) + 1f);
+        TestGame.DriveTo(scene, TestGame.From(scene, 1) + 1f);
         Assert.True(scene.Down());
-        DriveTo(scene, To(scene, 1) + 2.5f);
+        TestGame.DriveTo(scene, TestGame.To(scene, 1) + 2.5f);
         Assert.True(p.txt_toolate.activeSelf);
         Assert.Equal("2", p.num_life.text);
         scene.Up();
@@ -78,15 +38,15 @@ public class SceneRuleTests
         {
             effect.SetActive(false);
         }
-        DriveTo(scene, At(scene, 2) - 0.3f);
+        TestGame.DriveTo(scene, TestGame.At(scene, 2) - 0.3f);
         var line = scene.driftAreaMgr.show.Find(a => a.isLine);
         Assert.True(scene.Down());
         Assert.DoesNotContain(line, scene.driftAreaMgr.show);
         Assert.True(scene.carMgr.hitLineEffect[0].activeSelf);
-        DriveTo(scene, At(scene, 2) + 3f);
+        TestGame.DriveTo(scene, TestGame.At(scene, 2) + 3f);
         Assert.Equal("2", p.num_life.text);
 
-        DriveTo(scene, To(scene, 3) + 2.5f);
+        TestGame.DriveTo(scene, TestGame.To(scene, 3) + 2.5f);
         Assert.True(p.txt_miss.activeSelf);
         Assert.Equal("1", p.num_life.text);
         Assert.Empty(Engine.errors);
@@ -100,15 +60,15 @@ public class SceneRuleTests
         scene.Click("btn_play");
         scene.Wait(4f);
 
-        DriftClean(scene, 0);
+        TestGame.DriftClean(scene, 0);
         Assert.True(p.txt_perfect.activeSelf);
-        DriftClean(scene, 1);
+        TestGame.DriftClean(scene, 1);
         scene.Wait(0.3f);
         Assert.True(p.num_combo.gameObject.activeSelf);
         Assert.Equal("1", p.num_combo.text);
-        DriftClean(scene, 2);
+        TestGame.DriftClean(scene, 2);
 
-        DriveTo(scene, From(scene, 3) + 2.5f);
+        TestGame.DriveTo(scene, TestGame.From(scene, 3) + 2.5f);
         Assert.True(p.txt_combolsot.activeSelf);
         Assert.False(p.num_combo.gameObject.activeSelf);
         Assert.Equal("3", p.num_life.text);
@@ -130,10 +90,10 @@ public class SceneRuleTests
         int stop = cfgs.FindIndex(c => c.type == PathEffectRegion.RegionType.stopLine);
         for (int i = 0; i < stop; i++)
         {
-            DriftClean(scene, i);
+            TestGame.DriftClean(scene, i);
         }
         Assert.True(scene.driftAreaMgr.stopLineObj.activeSelf, "the stop line was never revealed");
-        DriveTo(scene, At(scene, stop) - PathEffectRegion.lineWidth * 0.5f);
+        TestGame.DriveTo(scene, TestGame.At(scene, stop) - PathEffectRegion.lineWidth * 0.5f);
         float stopAt = scene.carMgr.AbsolutePosition;
 
         float last = initial;
@@ -212,8 +172,8 @@ public class SceneRuleTests
             }
             var a = got[n++];
             bool area = type == PathEffectRegion.RegionType.area;
-            float from = area ? From(scene, i) : At(scene, i) - w * 0.5f;
-            float to = area ? To(scene, i) : from + w;
+            float from = area ? TestGame.From(scene, i) : TestGame.At(scene, i) - w * 0.5f;
+            float to = area ? TestGame.To(scene, i) : from + w;
             Assert.InRange(a.from, from - 0.01f, from + 0.01f);
             Assert.InRange(a.to, to - 0.01f, to + 0.01f);
             Assert.Equal(type == PathEffectRegion.RegionType.stopLine, a.stop);

@@ -56,37 +56,51 @@ public static class TestGame
         {
             Engine.Step(Scene.STEP);
         }
+        Assert.True(s.carMgr.AbsolutePosition >= distance, "the car stopped before " + distance);
     }
 
-    /// <summary>
-    /// Plays as a good player until the car passes the distance: holds through every revealed
-    /// area from its start to its end and taps every line.
-    /// </summary>
+    public static float From(Scene s, int i)
+    {
+        return s.pathEffectArea.cfgs[i].From * s.track.Length;
+    }
+
+    public static float To(Scene s, int i)
+    {
+        return s.pathEffectArea.cfgs[i].To * s.track.Length;
+    }
+
+    public static float At(Scene s, int i)
+    {
+        return s.pathEffectArea.cfgs[i].At * s.track.Length;
+    }
+
+    /// <summary>Taps line i, or holds area i from just inside its start to just before its end.</summary>
+    public static void DriftClean(Scene s, int i)
+    {
+        if (s.pathEffectArea.cfgs[i].type == PathEffectRegion.RegionType.line)
+        {
+            DriveTo(s, At(s, i));
+            Assert.True(s.Down());
+            return;
+        }
+        DriveTo(s, From(s, i) + 0.5f);
+        Assert.True(s.Down());
+        DriveTo(s, To(s, i) - 0.5f);
+        s.Up();
+    }
+
+    /// <summary>Plays every area and line that starts before the distance cleanly, then drives on to it.</summary>
     public static void PlayClean(Scene s, float until)
     {
-        for (int i = 0; i < 10000 && s.carMgr.AbsolutePosition < until; i++)
+        var cfgs = s.pathEffectArea.cfgs;
+        for (int i = 0; i < cfgs.Count && Math.Max(From(s, i), At(s, i)) < until; i++)
         {
-            var pos = s.carMgr.AbsolutePosition;
-            var next = s.driftAreaMgr.show.Find(a => !a.isStop && a.from + 0.5f > pos);
-            if (next == null || next.from > until)
+            if (cfgs[i].type != PathEffectRegion.RegionType.stopLine)
             {
-                Engine.Step(Scene.STEP);
-                continue;
-            }
-            if (next.isLine)
-            {
-                DriveTo(s, (next.from + next.to) * 0.5f);
-                s.Down();
-                s.Up();
-            }
-            else
-            {
-                DriveTo(s, next.from + 0.5f);
-                s.Down();
-                DriveTo(s, next.to - 0.5f);
-                s.Up();
+                DriftClean(s, i);
             }
         }
+        DriveTo(s, until);
     }
 
     public static void SetStatic(Type type, string field, object value)

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace FluffyUnderware.Curvy
 {
-    public enum CurvyClamping { Clamp, Loop, PingPong }
+    public enum CurvyClamping { Clamp, Loop }
 
     public enum ConnectionHeadingEnum { Minus, Sharp, Plus, Auto }
 
@@ -35,7 +35,7 @@ namespace FluffyUnderware.Curvy
     /// <summary>A polyline through the world positions of its child segments, read fresh on each call.</summary>
     public class CurvySpline : MonoBehaviour
     {
-        public List<Vector3> GetPoints()
+        private List<Vector3> GetPoints()
         {
             var points = new List<Vector3>();
             for (int i = 0; i < transform.childCount; i++)
@@ -128,7 +128,6 @@ namespace FluffyUnderware.Curvy.Controllers
 
         private float absolutePosition;
         private bool playing;
-        private int direction = 1;
 
         public bool IsPlaying
         {
@@ -189,22 +188,7 @@ namespace FluffyUnderware.Curvy.Controllers
             {
                 return;
             }
-            float length = Spline.Length;
-            float next = absolutePosition + Speed * Time.deltaTime * direction;
-            if (Clamping == CurvyClamping.PingPong && length > 0f)
-            {
-                if (next > length)
-                {
-                    next = 2f * length - next;
-                    direction = -direction;
-                }
-                else if (next < 0f)
-                {
-                    next = -next;
-                    direction = -direction;
-                }
-            }
-            AbsolutePosition = next;
+            AbsolutePosition = absolutePosition + Speed * Time.deltaTime;
         }
 
         private float SplineLength()
@@ -260,7 +244,6 @@ namespace FluffyUnderware.Curvy.Generator
 
     public class CGModule : MonoBehaviour
     {
-        public CurvyGenerator Generator;
     }
 
     /// <summary>Holds its modules as children; Refresh only counts the calls.</summary>
@@ -274,7 +257,6 @@ namespace FluffyUnderware.Curvy.Generator
             var go = new GameObject(typeof(T).Name);
             go.transform.SetParent(transform, false);
             T module = go.AddComponent<T>();
-            module.Generator = this;
             Modules.Add(module);
             return module;
         }

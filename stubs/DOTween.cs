@@ -132,13 +132,6 @@ namespace DG.Tweening
                 {
                     continue;
                 }
-                if (t.target is UnityEngine.Object obj && obj == null)
-                {
-                    // The target was destroyed: drop the tween silently.
-                    t.killed = true;
-                    tweens.Remove(t);
-                    continue;
-                }
                 t.elapsed += deltaTime;
                 if (t.duration <= 0f || t.elapsed >= t.duration)
                 {
@@ -155,10 +148,7 @@ namespace DG.Tweening
 
         static void Finish(Tween t)
         {
-            if (!(t.target is UnityEngine.Object obj && obj == null))
-            {
-                t.Apply(1f);
-            }
+            t.Apply(1f);
             if (t.onComplete != null)
             {
                 t.onComplete();

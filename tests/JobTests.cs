@@ -9,14 +9,6 @@ using Xunit;
 /// </summary>
 public class JobTests
 {
-    static Scene StartRun(int seed = 1)
-    {
-        var s = TestGame.Start(seed);
-        s.Click("btn_play");
-        s.Wait(4.05f);
-        return s;
-    }
-
     static Scene WithPlayerName()
     {
         var s = TestGame.Start();
@@ -84,7 +76,7 @@ public class JobTests
     [Fact]
     public void LosingAllLivesEndsTheRunWithTheCoinsEarned()
     {
-        var s = StartRun();
+        var s = TestGame.StartRun();
         TestGame.PlayClean(s, 85f);
         var score = int.Parse(s.panelGameing.totalscore.text);
         Assert.True(score > 0);
@@ -106,7 +98,7 @@ public class JobTests
     [Fact]
     public void ReviveAfterTheRewardVideoRefillsLivesAndTheRunGoesOn()
     {
-        var s = StartRun();
+        var s = TestGame.StartRun();
         TestGame.PlayClean(s, 530f);
         var score = int.Parse(s.panelGameing.totalscore.text);
         Assert.True(score >= 200);

@@ -10,10 +10,8 @@ public class SceneRuleTests
     [Fact]
     public void EarlyReleaseEndsTheDriftWhileLateReleaseAndMissCostALifeAndALineTapClearsTheLine()
     {
-        var scene = TestGame.Start(1);
+        var scene = TestGame.StartRun();
         var p = scene.panelGameing;
-        scene.Click("btn_play");
-        scene.Wait(4f);
 
         TestGame.DriveTo(scene, TestGame.From(scene, 0) + 1f);
         Assert.True(scene.Down());
@@ -55,10 +53,8 @@ public class SceneRuleTests
     [Fact]
     public void TwoCleanDriftsKeepAComboAndALateEntryLosesIt()
     {
-        var scene = TestGame.Start(1);
+        var scene = TestGame.StartRun();
         var p = scene.panelGameing;
-        scene.Click("btn_play");
-        scene.Wait(4f);
 
         TestGame.DriftClean(scene, 0);
         Assert.True(p.txt_perfect.activeSelf);

@@ -27,6 +27,15 @@ public static class TestGame
         return Scene.Build();
     }
 
+    /// <summary>A single run from the menu's play button, up to the countdown's GO.</summary>
+    public static Scene StartRun()
+    {
+        var s = Start();
+        s.Click("btn_play");
+        s.Wait(4.05f);
+        return s;
+    }
+
     /// <summary>Quits (PlayerPrefs saved) and launches again on the same file.</summary>
     public static Scene Restart(int seed = 1)
     {

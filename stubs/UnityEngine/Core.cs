@@ -162,24 +162,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            var own = GetComponent<T>();
-            if (own != null)
-            {
-                return own;
-            }
-            foreach (var child in transform.children)
-            {
-                var found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default(T);
-        }
-
         internal static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map)
         {
             var go = new GameObject(true);
@@ -342,11 +324,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             Engine.invokes.RemoveAll(c => c.target == this && c.method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Engine.invokes.Exists(c => c.target == this && c.method == methodName);
         }
 
         public static void print(object message)
@@ -520,7 +497,6 @@ namespace UnityEngine
         public static void Step(float dt)
         {
             Time.time += dt;
-            Time.frameCount++;
             foreach (var mb in behaviours.ToArray())
             {
                 RunStart(mb);
@@ -571,7 +547,6 @@ namespace UnityEngine
             fixedTime = 0;
             Time.time = 0;
             Time.deltaTime = 0;
-            Time.frameCount = 0;
         }
 
         private static void RunStart(MonoBehaviour mb)

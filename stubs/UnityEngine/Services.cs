@@ -15,7 +15,6 @@ namespace UnityEngine
         private class Store
         {
             public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
         }
 
@@ -51,16 +50,6 @@ namespace UnityEngine
             Data.ints[key] = value;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return Data.floats.TryGetValue(key, out var v) ? v : defaultValue;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Data.floats[key] = value;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             return Data.strings.TryGetValue(key, out var v) ? v : defaultValue;
@@ -69,11 +58,6 @@ namespace UnityEngine
         public static void SetString(string key, string value)
         {
             Data.strings[key] = value;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
         }
 
         public static void DeleteAll()

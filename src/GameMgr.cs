@@ -100,7 +100,6 @@ public class GameMgr : MonoBehaviour
         BeginRun();
         panelGameing.SetLifeMax(LIFE_MAX);
         driftAreaMgr.ResetAreas(false);
-        carMgrAI.StartWait();
         carMgr.StartRun();
     }
 

@@ -38,4 +38,11 @@ public class LocalizedText3D : LocalizedBase
     {
         text.text = str;
     }
+
+    void OnDestroy()
+    {
+        // Unregisters on destroy so the language switch no longer calls into a destroyed
+        // component.
+        Localization.Instance.UnRegister(languageId);
+    }
 }

@@ -37,4 +37,11 @@ public class LocalizedTextUI : LocalizedBase
     {
         text.text = str;
     }
+
+    void OnDestroy()
+    {
+        // Unregisters on destroy so the language switch no longer calls into a destroyed
+        // component.
+        Localization.Instance.UnRegister(languageId);
+    }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,7 +7,9 @@ using UnityEngine;
 /// </summary>
 public class Schedule : MonoBehaviour
 {
-    static List<ScheduleItemBase> list = new List<ScheduleItemBase>();
+    // Weak references, so an item that nothing else holds is collected and its finalizer
+    // unregisters it; the finalizer runs on another thread, hence the lock.
+    static List<WeakReference<ScheduleItemBase>> list = new List<WeakReference<ScheduleItemBase>>();
 
     /// <summary>
     /// 初始化
@@ -19,9 +22,18 @@ public class Schedule : MonoBehaviour
     void Update()
     {
         // Iterates a copy, so an item may Register or UnRegister during its Update.
-        foreach (var item in list.ToArray())
+        WeakReference<ScheduleItemBase>[] items;
+        lock (list)
         {
-            item.Update(Time.deltaTime);
+            items = list.ToArray();
+        }
+        foreach (var weak in items)
+        {
+            ScheduleItemBase item;
+            if (weak.TryGetTarget(out item))
+            {
+                item.Update(Time.deltaTime);
+            }
         }
     }
 
@@ -36,7 +48,10 @@ public class Schedule : MonoBehaviour
             return;
         }
 
-        list.Add(item);
+        lock (list)
+        {
+            list.Add(new WeakReference<ScheduleItemBase>(item));
+        }
     }
 
     /// <summary>
@@ -50,7 +65,15 @@ public class Schedule : MonoBehaviour
             return;
         }
 
-        list.Remove(item);
+        // Entries already cleared by the collector go too: a finalizing item's own entry is one.
+        lock (list)
+        {
+            list.RemoveAll(weak =>
+            {
+                ScheduleItemBase target;
+                return !weak.TryGetTarget(out target) || target == item;
+            });
+        }
     }
 
 }

@@ -3,9 +3,8 @@ using UnityEngine;
 public class ScheduleItemBase
 {
     /// <summary>
-    /// Every instance registers itself on construction, so the static list keeps it referenced.
-    /// That reference keeps the finalizer from ever running, so UnRegister is never reached this
-    /// way.
+    /// Every instance registers itself on construction. Schedule holds it weakly, so once nothing
+    /// else references it the finalizer unregisters it.
     /// </summary>
     public ScheduleItemBase()
     {

@@ -317,10 +317,15 @@ public class JobTests
         s.panelGameOver.gameObject.SetActive(true);
         Assert.Equal(SolroVex.Localization.LocalizedArabicText("انتهت اللعبة"), s.panelGameOver.title.GetComponent<Text>().text);
 
+        var shop = s.localizedTexts[1].GetComponent<Text>();
         Object.Destroy(s.logo.gameObject);
+        Object.Destroy(s.roadSign.gameObject);
+        Object.Destroy(shop.gameObject);
         s.Language("English");
         Assert.Equal("PLAY", play.text);
         Assert.Equal("Localization/Arabic/logo", logo.sprite.texture.name);
+        Assert.Equal(SolroVex.Localization.LocalizedArabicText("انجراف"), road.text);
+        Assert.Equal(SolroVex.Localization.LocalizedArabicText("المتجر"), shop.text);
     }
 
     [Fact]
@@ -365,6 +370,18 @@ public class JobTests
         Assert.Equal(1f, counter.total, 3);
         Assert.Equal(1, dropped.calls);
         Assert.Empty(Engine.errors);
+
+        var orphan = Orphan();
+        System.GC.Collect();
+        System.GC.WaitForPendingFinalizers();
+        s.Wait(0.02f);
+        Assert.False(orphan.IsAlive);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    static System.WeakReference Orphan()
+    {
+        return new System.WeakReference(new Counter());
     }
 
     [Fact]

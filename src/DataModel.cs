@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 /// <summary>
@@ -68,7 +69,7 @@ public class DataModel {
         {
             if (_lastLoginTime != string.Empty)
             {
-                DateTime origt = DateTime.Parse(_lastLoginTime);
+                DateTime origt = DateTime.Parse(_lastLoginTime, CultureInfo.InvariantCulture);
                 double totalHour = (now - origt).TotalHours;
                 if (totalHour >= 1)
                 {
@@ -82,8 +83,10 @@ public class DataModel {
                 _pvpTotalLeftTimes = 10;
             }
             // Every launch overwrites the login time, so the hour counts from the latest launch:
-            // 10:00, 10:30, 11:20 gives no reset, since only 50 minutes passed since 10:30.
-            _lastLoginTime = now.ToString();
+            // 10:00, 10:30, 11:20 gives no reset, since only 50 minutes passed since 10:30. It is
+            // written and read in the invariant culture, so a change of the device's culture
+            // between launches reads it the same.
+            _lastLoginTime = now.ToString(CultureInfo.InvariantCulture);
         }
         //保存当前登录时间
         Saving();

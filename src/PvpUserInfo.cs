@@ -104,20 +104,24 @@ public class PvpUserInfo
     }
 
     /// <summary>
-    /// Breaks a tie by taking one drift point from the opponent if they have any, otherwise giving
-    /// one to the player. This makes IsMeWin true whenever the totals are tied.
+    /// Breaks a tie by taking one drift point from the opponent if they have any and a total above
+    /// zero, otherwise giving the player drift points until their total is one higher, past any
+    /// clamp at zero. This makes IsMeWin true whenever the totals are tied.
     /// </summary>
     public void DontHitTie()
     {
         if(me.totalScore == other.totalScore)
         {
-            if(other.driftScore > 0)
+            if(other.driftScore > 0 && other.totalScore > 0)
             {
                 other.driftScore--;
             }
             else
             {
-                me.driftScore++;
+                while (me.totalScore <= other.totalScore)
+                {
+                    me.driftScore++;
+                }
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,21 @@ public class DataRuleTests
         PlayerPrefs.SetInt("pvpFreeLeftTimes", 0);
         PlayerPrefs.SetInt("pvpTotalLeftTimes", 0);
         Assert.Equal((3, 10), (DataModel.Instance.pvpFreeLeftTimes, DataModel.Instance.pvpTotalLeftTimes));
+
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            TestGame.Fresh();
+            CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+            DataModel.Instance.UsePvpTimes();
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            TestGame.Restart();
+            Assert.Equal((2, 9), (DataModel.Instance.pvpFreeLeftTimes, DataModel.Instance.pvpTotalLeftTimes));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -172,5 +188,12 @@ public class DataRuleTests
         tied.DontHitTie();
         Assert.Equal(1, tied.me.driftScore);
         Assert.True(tied.IsMeWin());
+
+        var clamped = new PvpUserInfo();
+        clamped.me.Miss();
+        clamped.other.driftScore = 2;
+        clamped.other.Miss();
+        clamped.DontHitTie();
+        Assert.True(clamped.IsMeWin());
     }
 }

@@ -413,11 +413,19 @@ public class CarMgr : SplineController
         carData.effectSmoke.SetActive(true);
         // Drops any pending end-of-boost call so that an earlier timer cannot cut this boost
         // short.
-        CancelInvoke("ResetSpeed");
+        CancelInvoke("EndSpeed");
         if (t > 0)
         {
-            Invoke("ResetSpeed", t);
+            Invoke("EndSpeed", t);
         }
+    }
+
+    /// <summary>
+    /// Ends a timed boost; Invoke can only call a method that takes no parameters.
+    /// </summary>
+    private void EndSpeed()
+    {
+        ResetSpeed();
     }
 
     public void SetInitSpeed(float sp = -1f)
@@ -430,8 +438,8 @@ public class CarMgr : SplineController
     }
 
     /// <summary>
-    /// Called by Invoke with no arguments, so sp keeps its default and initSpeed stays unchanged on
-    /// that path.
+    /// Called by EndSpeed and OnLand with no arguments, so sp keeps its default and initSpeed stays
+    /// unchanged on those paths.
     /// </summary>
     private void ResetSpeed(float sp = -1f)
     {

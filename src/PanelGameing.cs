@@ -305,9 +305,9 @@ public class PanelGameing : MonoBehaviour
                 DOAnim (txt_perfect.transform, 0.2f);
                 return;
             } else {
-                // From two hits on the shown number is one less than val; val 3 shows "2", and
-                // combVal stores that lowered number.
-                val -- ;
+                // From two hits on the shown number is one less than val; val 3 shows "2", while
+                // combVal stores val itself, so a repeated val is still ignored.
+                int shown = val - 1;
                 num_combo.gameObject.SetActive (true);
                 num_comboMove.text = "+1";
                 num_comboMove.gameObject.SetActive (true);
@@ -317,11 +317,10 @@ public class PanelGameing : MonoBehaviour
                 var t = num_comboMove.transform.DOLocalMoveY (num_combo.transform.localPosition.y, 0.2f);
                 t.onComplete = () => {
                     num_comboMove.gameObject.SetActive (false);
-                    num_combo.text = val.ToString ();
+                    num_combo.text = shown.ToString ();
 
-                    // Runs when the tween ends and reads combVal, which by then holds the lowered
-                    // value set below.
-                    OnCombo (combVal);
+                    // Runs when the tween ends with the lowered number as the effect level.
+                    OnCombo (shown);
                 };
                 t.SetEase (Ease.InQuart);
 

@@ -221,6 +221,8 @@ public class SceneRuleTests
         Assert.True(p.num_combo.gameObject.activeSelf);
         scene.Wait(0.3f);
         Assert.Equal("2", p.num_combo.text);
+        p.SetCombo(3);
+        Assert.False(p.num_comboMove.gameObject.activeSelf);
         p.SetCombo(0);
         Assert.False(p.num_combo.gameObject.activeSelf);
 
@@ -234,6 +236,8 @@ public class SceneRuleTests
         p.SetN2(100);
         scene.Click("btn_n2");
         Assert.Equal(speed * 1.5f, scene.carMgr.Speed, 3);
+        scene.Wait(3.1f);
+        Assert.Equal(speed, scene.carMgr.Speed);
     }
 
     [Fact]

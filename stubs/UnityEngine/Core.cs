@@ -705,8 +705,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Calls a message or an invoked method by name, private ones too; parameters that have
-        /// default values get them. A script's exception is logged and kept, not rethrown.
+        /// Calls a message or an invoked method by name, private ones too; as in Unity, one that
+        /// takes parameters can't be called and is logged. A script's exception is logged and
+        /// kept, not rethrown.
         /// </summary>
         internal static void Send(MonoBehaviour mb, string message)
         {
@@ -715,15 +716,14 @@ namespace UnityEngine
             {
                 return;
             }
-            var ps = m.GetParameters();
-            var args = new object[ps.Length];
-            for (int i = 0; i < ps.Length; i++)
+            if (m.GetParameters().Length > 0)
             {
-                args[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
+                Debug.Log("Trying to Invoke method: " + mb.GetType().Name + "." + message + " couldn't be called.");
+                return;
             }
             try
             {
-                m.Invoke(mb, args);
+                m.Invoke(mb, null);
             }
             catch (TargetInvocationException e)
             {

@@ -79,7 +79,9 @@ public class PanelMain : MonoBehaviour
     // Belrinia Ads
     void OnDisable()
     {
-        // Closes the icon whenever the menu is disabled so it never stays over other screens.
+        // Closes the icon whenever the menu is disabled so it never stays over other screens, and
+        // drops a pending call that would show it there.
+        CancelInvoke("ShowBelriniaAdsIcon");
         BelriniaAdsMgr.Instance.CloseIcon();
     }
 

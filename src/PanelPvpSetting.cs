@@ -82,8 +82,9 @@ public class PanelPvpSetting : MonoBehaviour
             // Copies the loop index so each click handler keeps its own value instead of sharing
             // the loop variable.
             var idx = i;
-            // Cells are reused on every OnEnable and a new listener is added each time, so one
-            // cell can end up with several identical handlers.
+            // Cells are reused on every OnEnable, so the earlier listener is removed before the
+            // new one is added.
+            img.GetComponent<Button>().onClick.RemoveAllListeners();
             img.GetComponent<Button>().onClick.AddListener(() =>
             {
                 scorllContent.transform.parent.parent.gameObject.SetActive(false);

@@ -24,6 +24,11 @@ namespace UnityEngine.Events
             listeners.RemoveAll(l => l == call);
         }
 
+        public void RemoveAllListeners()
+        {
+            listeners.Clear();
+        }
+
         public void Invoke()
         {
             foreach (var l in listeners.ToArray())

@@ -492,8 +492,8 @@ public class CarMgrAI : SplineController
             //ai输
             if (!gameMgr.pvpUsersInfo.IsMeWin())
             {
-                int rrr=Random.Range(0, 100);
-                if (rrr < 50)
+                int roll=Random.Range(0, 100);
+                if (roll < 50)
                 {
                     OnSoon();
                 }
@@ -506,8 +506,8 @@ public class CarMgrAI : SplineController
         else
         {
             // The neutral AI has a 5% chance of an early start.
-            int rrr=Random.Range(0, 100);
-            if (rrr < 5)
+            int roll=Random.Range(0, 100);
+            if (roll < 5)
             {
                 OnSoon();
             }
@@ -555,12 +555,12 @@ public class CarMgrAI : SplineController
         {
             // Neutral release odds: 0 to 4 gives late, 5 to 79 gives a combo step, and 80 to 99
             // gives nothing.
-            int rrr=Random.Range(0, 100);
-            if (rrr < 5)
+            int roll=Random.Range(0, 100);
+            if (roll < 5)
             {
                 OnLate();
             }
-            else if (rrr < 80)
+            else if (roll < 80)
             {
                 OnOutCombo();
             }
@@ -645,8 +645,8 @@ public class CarMgrAI : SplineController
         }
         else
         {
-            int rrr=Random.Range(0, 100);
-            if (rrr < 5)
+            int roll=Random.Range(0, 100);
+            if (roll < 5)
             {
                 OnMiss();
             }

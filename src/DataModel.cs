@@ -193,16 +193,16 @@ public class DataModel {
     /// <summary>
     /// Duplicates are ignored, so each id is stored once.
     /// </summary>
-    public void SetUnlockCar(int gunId)
+    public void SetUnlockCar(int carId)
     {
-        if (_unlockCar.Contains(gunId)) return;
-        _unlockCar.Add(gunId);
+        if (_unlockCar.Contains(carId)) return;
+        _unlockCar.Add(carId);
         Saving();
     }
 
-    public bool isCarUnlock(int gunId)
+    public bool isCarUnlock(int carId)
     {
-        return _unlockCar.Contains(gunId);
+        return _unlockCar.Contains(carId);
     }
 
     /// <summary>
@@ -266,7 +266,7 @@ public class DataModel {
 
     private void ReadCarCfg()
     {
-        TextAsset configText = (TextAsset)Resources.Load<TextAsset>("Config/car");
+        TextAsset configText = Resources.Load<TextAsset>("Config/car");
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(configText.text);
         XmlNode root = doc.SelectSingleNode("root");
@@ -277,14 +277,14 @@ public class DataModel {
         // speed; a repeated id throws on Add.
         foreach (XmlElement node in nodelist)
         {
-            CarCfg _s = new CarCfg();
-            _s.id = int.Parse(node.GetAttribute("id"));
-            _s.life = int.Parse(node.GetAttribute("life"));
-            _s.coin = int.Parse(node.GetAttribute("coin"));
-            _s.ads = int.Parse(node.GetAttribute("ads"));
-            _s.speed = float.Parse(node.GetAttribute("speed"));
+            CarCfg cfg = new CarCfg();
+            cfg.id = int.Parse(node.GetAttribute("id"));
+            cfg.life = int.Parse(node.GetAttribute("life"));
+            cfg.coin = int.Parse(node.GetAttribute("coin"));
+            cfg.ads = int.Parse(node.GetAttribute("ads"));
+            cfg.speed = float.Parse(node.GetAttribute("speed"));
 
-            _carCfg.Add(_s.id, _s);
+            _carCfg.Add(cfg.id, cfg);
         }
         doc = null;
 
@@ -296,7 +296,7 @@ public class DataModel {
 
     private void ReadUserCfg()
     {
-        TextAsset configText = (TextAsset)Resources.Load<TextAsset>("Config/user");
+        TextAsset configText = Resources.Load<TextAsset>("Config/user");
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(configText.text);
         XmlNode root = doc.SelectSingleNode("root");
@@ -306,23 +306,23 @@ public class DataModel {
         int idx = 0;
         foreach (XmlElement node in nodelist)
         {
-            UserCfg _s = new UserCfg();
-            _s.id = idx;
-            int an = int.Parse(node.GetAttribute("Arabic"));
+            UserCfg user = new UserCfg();
+            user.id = idx;
+            int arabic = int.Parse(node.GetAttribute("Arabic"));
             string _name = node.GetAttribute("name");
             // Arabic="0" keeps the name as written; any other number passes it through
             // SolroVex.Localization.LocalizedArabicText.
-            if (an == 0)
+            if (arabic == 0)
             {
-                _s.name = _name;
+                user.name = _name;
             }
             else
             {
-                _s.name = SolroVex.Localization.LocalizedArabicText(_name);
+                user.name = SolroVex.Localization.LocalizedArabicText(_name);
             }
-            _s.icon = int.Parse(node.GetAttribute("icon"));
-            _s.score = 0;
-            allUsers.Add(_s.id, _s);
+            user.icon = int.Parse(node.GetAttribute("icon"));
+            user.score = 0;
+            allUsers.Add(user.id, user);
             idx++;
         }
         doc = null;

@@ -216,22 +216,22 @@ public class DriftAreaMgr : MonoBehaviour
 	/// </summary>
 	private EffectArea AddArea()
 	{
-		var buildShapeExtrusion1 = curvyGenerator.AddModule<BuildShapeExtrusion>();
-		buildShapeExtrusion1.InPath.LinkTo(inputSplinePath.Path);
-		buildShapeExtrusion1.InCross.LinkTo(inputSplineShape.OutShape);
+		var buildShapeExtrusion = curvyGenerator.AddModule<BuildShapeExtrusion>();
+		buildShapeExtrusion.InPath.LinkTo(inputSplinePath.Path);
+		buildShapeExtrusion.InCross.LinkTo(inputSplineShape.OutShape);
 		var buildVolumeMesh = curvyGenerator.AddModule<BuildVolumeMesh>();
-		buildVolumeMesh.InVolume.LinkTo(buildShapeExtrusion1.OutVolume);
+		buildVolumeMesh.InVolume.LinkTo(buildShapeExtrusion.OutVolume);
 		var createMesh = curvyGenerator.AddModule<CreateMesh>();
 		createMesh.InVMeshArray.LinkTo(buildVolumeMesh.OutVMesh);
 		buildVolumeMesh.SetMaterial(0, material);
-		buildShapeExtrusion1.Resolution = 100;
-		buildShapeExtrusion1.Optimize = true;
-		buildShapeExtrusion1.AngleThreshold = 1f;
-		buildShapeExtrusion1.CrossOptimize = false;
-		buildShapeExtrusion1.CrossHardEdges = true;
-		buildShapeExtrusion1.CrossIncludeControlPoints = true;
-		buildShapeExtrusion1.From = 0;
-		buildShapeExtrusion1.To = 0;
+		buildShapeExtrusion.Resolution = 100;
+		buildShapeExtrusion.Optimize = true;
+		buildShapeExtrusion.AngleThreshold = 1f;
+		buildShapeExtrusion.CrossOptimize = false;
+		buildShapeExtrusion.CrossHardEdges = true;
+		buildShapeExtrusion.CrossIncludeControlPoints = true;
+		buildShapeExtrusion.From = 0;
+		buildShapeExtrusion.To = 0;
 		createMesh.CastShadows = UnityEngine.Rendering.ShadowCastingMode.Off;
 		createMesh.ReceiveShadows = false;
 		createMesh.Collider = CGColliderEnum.None;
@@ -240,7 +240,7 @@ public class DriftAreaMgr : MonoBehaviour
 		var ea = new EffectArea();
 
 		ea.buildVolumeMesh = buildVolumeMesh;
-		ea.buildShapeExtrusion = buildShapeExtrusion1;
+		ea.buildShapeExtrusion = buildShapeExtrusion;
 		ea.createMesh = createMesh;
 		cache.Add(ea);
 		return ea;

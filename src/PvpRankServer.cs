@@ -89,17 +89,17 @@ public class RankData
     {
         MemoryStream msStream = new MemoryStream(bytesr); //待解压的二进制内存流  
 
-        Stream gzipStream = new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(msStream);
+        Stream bzip2Stream = new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(msStream);
         // The buffer is sized from the stream Length.
-        byte[] bytes = new byte[gzipStream.Length];//解压后需要顺序读取的字节数，通常比压缩前的字节数大  
+        byte[] bytes = new byte[bzip2Stream.Length];//解压后需要顺序读取的字节数，通常比压缩前的字节数大  
         int readLenght = 0;
         MemoryStream outByteStream = new MemoryStream();//用于存储已读取的解压后的二进制流  
-        while ((readLenght = gzipStream.Read(bytes, 0, bytes.Length)) != 0)
+        while ((readLenght = bzip2Stream.Read(bytes, 0, bytes.Length)) != 0)
         {
             outByteStream.Write(bytes, 0, readLenght);
         }
         outByteStream.Seek(0, SeekOrigin.Begin);//解压后需要将内存流已读取进度置0，接下来再次使用  
-        gzipStream.Close();
+        bzip2Stream.Close();
         msStream.Close();
         return outByteStream;
     }
@@ -114,14 +114,14 @@ public class RankData
     {
         MemoryStream outStream = new MemoryStream();
 
-        Stream gzipStream = new ICSharpCode.SharpZipLib.BZip2.BZip2OutputStream(outStream);
+        Stream bzip2Stream = new ICSharpCode.SharpZipLib.BZip2.BZip2OutputStream(outStream);
         try
         {
-            gzipStream.Write(inputBytes, 0, inputBytes.Length);
+            bzip2Stream.Write(inputBytes, 0, inputBytes.Length);
         }
         finally
         {
-            gzipStream.Close();
+            bzip2Stream.Close();
             outStream.Close();
         }
         return outStream.ToArray();

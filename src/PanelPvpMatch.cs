@@ -25,8 +25,8 @@ public class PanelPvpMatch : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        int iId = PlayerPrefs.GetInt("iconId", -1);
-        if (iId >= 0)
+        int iconId = PlayerPrefs.GetInt("iconId", -1);
+        if (iconId >= 0)
         {
             isIconSetted = true;
         }
@@ -104,13 +104,13 @@ public class PanelPvpMatch : MonoBehaviour
         int allUserCount = DataModel.Instance.allUsers.Keys.Count;
         int randomUserIndex = Random.Range(0, allUserCount);
         // Indexing by position assumes allUsers is keyed 0 to count-1.
-        UserCfg assUser = DataModel.Instance.allUsers[randomUserIndex];
+        UserCfg otherUser = DataModel.Instance.allUsers[randomUserIndex];
 
         // User icon ids start at 1, so id 1 maps to the first sprite in iconList.
-        iconOther.sprite = gameMgr.iconList[assUser.icon-1];
-        nameOther.text = assUser.name;
+        iconOther.sprite = gameMgr.iconList[otherUser.icon-1];
+        nameOther.text = otherUser.name;
 
         gameMgr.pvpUsersInfo.other.icon = iconOther.sprite;
-        gameMgr.pvpUsersInfo.other.name = assUser.name;
+        gameMgr.pvpUsersInfo.other.name = otherUser.name;
     }
 }

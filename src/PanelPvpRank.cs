@@ -99,12 +99,12 @@ public class PanelPvpRank : MonoBehaviour
                    
             }
 
-            var scorllSize = scorellContent.GetComponent<RectTransform>();
-            var x1 = scorllSize.sizeDelta.x;
+            var contentRect = scorellContent.GetComponent<RectTransform>();
+            var width = contentRect.sizeDelta.x;
             // Grows the content height to (refushIdx + 1) * 100, so the scroll area covers only
             // the rows built so far.
-            var y1 = (refushIdx + 1) * 100;
-            scorllSize.sizeDelta = new Vector2(x1, y1);
+            var height = (refushIdx + 1) * 100;
+            contentRect.sizeDelta = new Vector2(width, height);
             refushIdx++;
         }
     }

@@ -54,15 +54,15 @@ public class PanelPvpSetting : MonoBehaviour
         }
         var go = Instantiate(ImageItemTemplete);
         go.transform.SetParent(scorllContent.transform);
-        var hang = idx / 4;
-        var lang = idx % 4;
-        go.transform.localPosition = ImageItemTemplete.transform.localPosition + new Vector3(150 * lang, -150 * hang, 0);
+        var row = idx / 4;
+        var column = idx % 4;
+        go.transform.localPosition = ImageItemTemplete.transform.localPosition + new Vector3(150 * column, -150 * row, 0);
         go.transform.localScale = Vector3.one;
         go.transform.localRotation = Quaternion.identity;
-        var scorllSize = scorllContent.GetComponent<RectTransform>();
-        var x1 = scorllSize.sizeDelta.x;
-        var y1 = (hang + 1) * 150;
-        scorllSize.sizeDelta = new Vector2(x1, y1);
+        var contentRect = scorllContent.GetComponent<RectTransform>();
+        var width = contentRect.sizeDelta.x;
+        var height = (row + 1) * 150;
+        contentRect.sizeDelta = new Vector2(width, height);
         return go;
     }
 

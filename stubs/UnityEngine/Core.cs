@@ -743,7 +743,7 @@ namespace UnityEngine
             {
                 foreach (var candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (candidate.Name == name && Array.TrueForAll(candidate.GetParameters(), p => p.HasDefaultValue))
+                    if (candidate.Name == name)
                     {
                         m = candidate;
                         break;
